@@ -1,0 +1,5 @@
+<%@ Control Language="C#" %>
+<script runat="server">
+	public string PromoName { get; set; }
+</script>
+<p>Official rules of the <%= PromoName %>.</p>

@@ -1,0 +1,1 @@
+var site_ready = true;
