@@ -19,7 +19,8 @@ namespace SyriVex.Services.Client
 	{
 		public static readonly PollService Instance = new PollService();
 
-		readonly Dictionary<int, List<string>> votes = new Dictionary<int, List<string>>();
+		//the rating of each vote, by answer; null where the rating value is not a number
+		readonly Dictionary<int, List<double?>> votes = new Dictionary<int, List<double?>>();
 
 		static XDocument Polls
 		{
@@ -33,11 +34,12 @@ namespace SyriVex.Services.Client
 			if (answer == null)
 				throw new ArgumentException("Unknown poll answer", "responseId");
 
+			double rating;
 			lock (votes)
 			{
 				if (!votes.ContainsKey(responseId))
-					votes[responseId] = new List<string>();
-				votes[responseId].Add(ratingValue);
+					votes[responseId] = new List<double?>();
+				votes[responseId].Add(double.TryParse(ratingValue, NumberStyles.Float, CultureInfo.InvariantCulture, out rating) ? rating : (double?)null);
 			}
 
 			return new PollResponse { PollId = (int)answer.Parent.Attribute("id") };
@@ -53,18 +55,15 @@ namespace SyriVex.Services.Client
 				foreach (var answer in poll.Elements("answer"))
 				{
 					int id = (int)answer.Attribute("id");
-					List<string> cast;
+					List<double?> cast;
 					if (!votes.TryGetValue(id, out cast))
-						cast = new List<string>();
-
-					double rating = 0;
-					var ratings = cast.Where(v => double.TryParse(v, NumberStyles.Float, CultureInfo.InvariantCulture, out rating)).Select(v => rating).ToList();
+						cast = new List<double?>();
 
 					report.Add(new XElement("answer",
 						new XAttribute("id", id),
 						new XAttribute("text", answer.Value),
 						new XAttribute("votes", cast.Count),
-						new XAttribute("average", ratings.Count > 0 ? ratings.Average() : 0)));
+						new XAttribute("average", cast.Average() ?? 0)));
 				}
 			}
 
