@@ -22,14 +22,11 @@ namespace SyriVex.Services.Client
 		//the rating of each vote, by answer; null where the rating value is not a number
 		readonly Dictionary<int, List<double?>> votes = new Dictionary<int, List<double?>>();
 
-		static XDocument Polls
-		{
-			get { return XDocument.Load(Path.Combine(HttpRuntime.AppDomainAppPath, "App_Data", "Polls.xml")); }
-		}
+		readonly Lazy<XDocument> polls = new Lazy<XDocument>(() => XDocument.Load(Path.Combine(HttpRuntime.AppDomainAppPath, "App_Data", "Polls.xml")));
 
 		public PollResponse CastVoteResponse(int responseId, string ratingValue)
 		{
-			var answer = Polls.Descendants("answer").FirstOrDefault(a => (int)a.Attribute("id") == responseId);
+			var answer = polls.Value.Descendants("answer").FirstOrDefault(a => (int)a.Attribute("id") == responseId);
 
 			if (answer == null)
 				throw new ArgumentException("Unknown poll answer", "responseId");
@@ -47,7 +44,7 @@ namespace SyriVex.Services.Client
 
 		public string GetPollReport(int pollId)
 		{
-			var poll = Polls.Descendants("poll").First(p => (int)p.Attribute("id") == pollId);
+			var poll = polls.Value.Descendants("poll").First(p => (int)p.Attribute("id") == pollId);
 			var report = new XElement("poll", new XAttribute("id", pollId));
 
 			lock (votes)
