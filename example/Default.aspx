@@ -38,7 +38,7 @@
 		<p>Email <input type="text" name="Email" /></p>
 		<p>Photo <input type="file" name="Photo" /></p>
 		<p>Receipt (optional) <input type="file" name="Receipt" /></p>
-		<%= AntiForgeryToken.Render(Context) %>
+		<%= AntiForgeryToken.Render(Context, "entry") %>
 		<asp:LinkButton ID="Submit" runat="server" Text="Enter" />
 	</form>
 	<% this.Include("~/Controls/Rules.ascx", new { PromoName = Promotion.PromoName }); %>

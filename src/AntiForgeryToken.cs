@@ -125,6 +125,7 @@ namespace SyriVex.Web
 			else
 			{
 				token = NewToken();
+				token.Salt = salt;
 				var cookieToken = serializer.Serialize(token);
 				var newCookie = new HttpCookie(cookieName, cookieToken);
 				newCookie.HttpOnly = true;

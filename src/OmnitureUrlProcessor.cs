@@ -154,7 +154,7 @@ namespace SyriVex.Web
     /// </summary>
     private string EnsureProperty( string prop, string prefixValue )
     {
-      string safeHierarchyName = string.Empty;
+      string safeHierarchyName = prop;
       if ( string.IsNullOrEmpty( prop ) )
       {
         safeHierarchyName = prefixValue;
@@ -195,14 +195,14 @@ namespace SyriVex.Web
     {
       StringBuilder sb = new StringBuilder();
 
-      sb.AppendFormat( "s.channel = '{0}';{1}", Channel, Environment.NewLine );
-      sb.AppendFormat( "s.prop1 = '{0}';{1}", Prop1, Environment.NewLine );
-      sb.AppendFormat( "s.prop2 = '{0}';{1}", Prop2, Environment.NewLine );
-      sb.AppendFormat( "s.prop3 = '{0}';{1}", Prop3, Environment.NewLine );
-      sb.AppendFormat( "s.prop22 = '{0}';{1}", Prop22, Environment.NewLine );
-      sb.AppendFormat( "s.prop23 = '{0}';{1}", Prop23, Environment.NewLine );
-      sb.AppendFormat( "s.prop24 = '{0}';{1}", Prop24, Environment.NewLine );
-      sb.AppendFormat( "s.pageName = '{0}';{1}", PageName, Environment.NewLine );
+      sb.AppendFormat( "s.channel = '{0}';{1}", HttpUtility.JavaScriptStringEncode( Channel ), Environment.NewLine );
+      sb.AppendFormat( "s.prop1 = '{0}';{1}", HttpUtility.JavaScriptStringEncode( Prop1 ), Environment.NewLine );
+      sb.AppendFormat( "s.prop2 = '{0}';{1}", HttpUtility.JavaScriptStringEncode( Prop2 ), Environment.NewLine );
+      sb.AppendFormat( "s.prop3 = '{0}';{1}", HttpUtility.JavaScriptStringEncode( Prop3 ), Environment.NewLine );
+      sb.AppendFormat( "s.prop22 = '{0}';{1}", HttpUtility.JavaScriptStringEncode( Prop22 ), Environment.NewLine );
+      sb.AppendFormat( "s.prop23 = '{0}';{1}", HttpUtility.JavaScriptStringEncode( Prop23 ), Environment.NewLine );
+      sb.AppendFormat( "s.prop24 = '{0}';{1}", HttpUtility.JavaScriptStringEncode( Prop24 ), Environment.NewLine );
+      sb.AppendFormat( "s.pageName = '{0}';{1}", HttpUtility.JavaScriptStringEncode( PageName ), Environment.NewLine );
 
       if ( !HttpContext.Current.Request.IsLocal )
       {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using System.Web;
 using System.Xml;
 
 namespace SyriVex.Web
@@ -28,50 +29,55 @@ namespace SyriVex.Web
 
 			XmlTextReader reader = new XmlTextReader(FileName);
 			reader.XmlResolver = null;
-			while (reader.Read())
+			try
 			{
-				if (reader.NodeType == XmlNodeType.Element)
+				while (reader.Read())
 				{
-					switch (reader.Name)
+					if (reader.NodeType == XmlNodeType.Element)
 					{
-						case "promotion":
-							reader.MoveToFirstAttribute();
-							this.PromoId = int.Parse(reader.Value);
-							break;
-						case "name":
-							this.PromoName = reader.ReadElementContentAsString();
-							break;
-						case "client":
-							this.ClientName = reader.ReadElementContentAsString();
-							break;
-						case "folder":
-							this.FolderName = reader.ReadElementContentAsString();
-							break;
-						case "excludedProvinces":
-							var excludedProvinces = reader.ReadElementContentAsString().Split(',');
-							this.ExcludedProvinces = excludedProvinces.Select(s => s.Trim()).Where(s => s.Length > 0);
-							break;
-						case "extraFields":
-							var extraFields = reader.ReadElementContentAsString().Split(',');
-							this.ExtraFields = extraFields.Select(s => s.Trim()).Where(s=> s.Length > 0);
-							break;
-						case "againUrl":
-							this.AgainUrl = reader.ReadElementContentAsString();
-							break;
-						case "closedUrl":
-							this.ClosedUrl = reader.ReadElementContentAsString();
-							break;
-						case "thanksUrl":
-							this.ThanksUrl = reader.ReadElementContentAsString();
-							break;
-						case "endDate":
-							this.EndDate = reader.ReadElementContentAsDateTime();
-							break;
+						switch (reader.Name)
+						{
+							case "promotion":
+								reader.MoveToFirstAttribute();
+								this.PromoId = int.Parse(reader.Value);
+								break;
+							case "name":
+								this.PromoName = reader.ReadString();
+								break;
+							case "client":
+								this.ClientName = reader.ReadString();
+								break;
+							case "folder":
+								this.FolderName = reader.ReadString();
+								break;
+							case "excludedProvinces":
+								var excludedProvinces = reader.ReadString().Split(',');
+								this.ExcludedProvinces = excludedProvinces.Select(s => s.Trim()).Where(s => s.Length > 0);
+								break;
+							case "extraFields":
+								var extraFields = reader.ReadString().Split(',');
+								this.ExtraFields = extraFields.Select(s => s.Trim()).Where(s=> s.Length > 0);
+								break;
+							case "againUrl":
+								this.AgainUrl = reader.ReadString();
+								break;
+							case "closedUrl":
+								this.ClosedUrl = reader.ReadString();
+								break;
+							case "thanksUrl":
+								this.ThanksUrl = reader.ReadString();
+								break;
+							case "endDate":
+								this.EndDate = XmlConvert.ToDateTime(reader.ReadString(), XmlDateTimeSerializationMode.RoundtripKind);
+								break;
+						}
 					}
 				}
 			}
-
-			reader.Close();
+			finally
+			{
+				reader.Close();
+			}
 			reader = null;
 			if (EndDate == default(DateTime))
 				this.EndDate = DateTime.MaxValue;
@@ -81,17 +87,17 @@ namespace SyriVex.Web
 		{
 			StringBuilder script = new StringBuilder();
 
-			script.AppendFormat("var omni_client = '{0}';{1}", this.ClientName, Environment.NewLine);
-			script.AppendFormat("var omni_promo_name = '{0}';{1}", this.FolderName, Environment.NewLine);
+			script.AppendFormat("var omni_client = '{0}';{1}", HttpUtility.JavaScriptStringEncode(this.ClientName), Environment.NewLine);
+			script.AppendFormat("var omni_promo_name = '{0}';{1}", HttpUtility.JavaScriptStringEncode(this.FolderName), Environment.NewLine);
 			script.AppendLine("var promo_definition = {");
 			script.AppendFormat("\tid: {0},{1}", this.PromoId, Environment.NewLine);
-			script.AppendFormat("\tname: '{0}',{1}", this.PromoName, Environment.NewLine);
-			script.AppendFormat("\tfolder: '{0}',{1}", this.FolderName, Environment.NewLine);
-			script.AppendFormat("\texcludedProvinces: '{0}',{1}", String.Join(",", ExcludedProvinces.ToArray()), Environment.NewLine);
-			script.AppendFormat("\textraFields: '{0}',{1}", String.Join(",", ExtraFields.ToArray()), Environment.NewLine);
-			script.AppendFormat("\tagain: '{0}',{1}", this.AgainUrl, Environment.NewLine);
-			script.AppendFormat("\tclosed: '{0}',{1}", this.ClosedUrl, Environment.NewLine);
-			script.AppendFormat("\tthanks: '{0}',{1}", this.ThanksUrl, Environment.NewLine);
+			script.AppendFormat("\tname: '{0}',{1}", HttpUtility.JavaScriptStringEncode(this.PromoName), Environment.NewLine);
+			script.AppendFormat("\tfolder: '{0}',{1}", HttpUtility.JavaScriptStringEncode(this.FolderName), Environment.NewLine);
+			script.AppendFormat("\texcludedProvinces: '{0}',{1}", HttpUtility.JavaScriptStringEncode(String.Join(",", ExcludedProvinces.ToArray())), Environment.NewLine);
+			script.AppendFormat("\textraFields: '{0}',{1}", HttpUtility.JavaScriptStringEncode(String.Join(",", ExtraFields.ToArray())), Environment.NewLine);
+			script.AppendFormat("\tagain: '{0}',{1}", HttpUtility.JavaScriptStringEncode(this.AgainUrl), Environment.NewLine);
+			script.AppendFormat("\tclosed: '{0}',{1}", HttpUtility.JavaScriptStringEncode(this.ClosedUrl), Environment.NewLine);
+			script.AppendFormat("\tthanks: '{0}',{1}", HttpUtility.JavaScriptStringEncode(this.ThanksUrl), Environment.NewLine);
 
 			script.AppendLine("\tlink: function(page) {");
 			script.AppendLine("\t\tif(this.folder == null || this.folder.length == 0) return '/'+ page;");

@@ -61,7 +61,8 @@ namespace SyriVex.Web
 				fileName = Guid.NewGuid().ToString() + Path.GetExtension(fileName);
 
 			byte[] buf = new byte[file.ContentLength];
-			file.InputStream.Read(buf, 0, buf.Length);
+			for (int read = 0, count = 1; read < buf.Length && count > 0; read += count)
+				count = file.InputStream.Read(buf, read, buf.Length - read);
 			string b64String = Convert.ToBase64String(buf);
 
 			FileServiceResponse response = FileService.Instance.CreateResponse(this.Site, this.ApplicationName, this.SubDirectory, fileName, b64String, this.Overwrite);

@@ -68,7 +68,7 @@ namespace SyriVex.Web.Tests
 			Assert.Contains("var promo_definition = {", page);
 			Assert.Contains("<input type=\"hidden\" name=\"__RequestVerificationToken\" value=\"", page);
 			Assert.Contains(response.Headers.GetValues("Set-Cookie"), c => c.StartsWith("__RequestVerificationToken_"));
-			Assert.Contains("Official rules of the Summer Photo Contest.", page);
+			Assert.Contains("Official rules of the Acme's Summer Photo Contest.", page);
 			Assert.Contains("s.channel = 'promos';", page);
 		}
 

@@ -43,6 +43,7 @@ namespace SyriVex.Web.Tests
 			Assert.Contains("s.prop1 = 'promos:acme';", text);
 			Assert.Contains("s.prop2 = 'promos:acme:summer';", text);
 			Assert.Contains("s.pageName = 'promos:acme:summer:enter';", text);
+			Assert.Contains("s.prop1 = 'promos:mom\\u0027s';", Get("omniture.cpn?p=/promos/mom's/enter.aspx"));
 			Assert.Equal(HttpStatusCode.InternalServerError, client.GetAsync("omniture.cpn").Result.StatusCode);
 		}
 
@@ -53,7 +54,7 @@ namespace SyriVex.Web.Tests
 
 			Assert.Contains("var promo_definition = {", text);
 			Assert.Contains("id: 1001,", text);
-			Assert.Contains("name: 'Summer Photo Contest',", text);
+			Assert.Contains("name: 'Acme\\u0027s Summer Photo Contest',", text);
 			Assert.Contains("excludedProvinces: 'QC,NU',", text);
 			Assert.Contains("extraFields: 'Photo,Receipt',", text);
 			Assert.Contains("thanks: 'thanks.html',", text);
