@@ -22,9 +22,9 @@ namespace SyriVex.Web
 
 				public static Func<IStateFormatter> CreateFormatterGenerator()
 				{
-					var from = new HttpResponse(TextWriter.Null);
-					var hr = new HttpRequest("DummyFile.aspx", HttpContext.Current.Request.Url.ToString(), "__EVENTTARGET=true&__VIEWSTATEENCRYPTED=true");
-					var httpContext = new HttpContext(hr, from);
+					var response = new HttpResponse(TextWriter.Null);
+					var request = new HttpRequest("DummyFile.aspx", HttpContext.Current.Request.Url.ToString(), "__EVENTTARGET=true&__VIEWSTATEENCRYPTED=true");
+					var httpContext = new HttpContext(request, response);
 					var page = new Page();
 					page.EnableViewStateMac = true;
 					page.ViewStateEncryptionMode = ViewStateEncryptionMode.Always;
@@ -70,8 +70,7 @@ namespace SyriVex.Web
 			if (String.IsNullOrEmpty(serializedToken))
 				throw new ArgumentNullException("serializedToken");
 
-			var formatter = Formatter;
-			var triple = (Triplet)formatter.Deserialize(serializedToken);
+			var triple = (Triplet)Formatter.Deserialize(serializedToken);
 
 			return new AntiForgeryToken()
 			{
