@@ -17,9 +17,9 @@ namespace SyriVex.Web
 		{
 			StringBuilder scripts = new StringBuilder();
 
-            var splits = context.Request.RawUrl.Substring(context.Request.RawUrl.IndexOf("=") + 1);
+            var paths = context.Request.RawUrl.Substring(context.Request.RawUrl.IndexOf("=") + 1);
 
-			foreach(string path in splits.Split('&'))
+			foreach(string path in paths.Split('&'))
             {
                 if (path.ToLower().EndsWith(".js"))
                 {

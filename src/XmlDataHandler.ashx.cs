@@ -48,12 +48,12 @@ namespace SyriVex.Web
       context.Response.Flush();
     }
 
-    private void RenderProvinces( HttpResponse response, string exludeFilter )
+    private void RenderProvinces( HttpResponse response, string excludeFilter )
     {
       StringBuilder sb = new StringBuilder();
       sb.Append( "<?xml version=\"1.0\" encoding=\"UTF-8\" ?>" );
       sb.Append( "<provinces>" );
-      foreach ( var p in ReferenceData.Provinces.GetFiltered( exludeFilter ?? string.Empty ) )
+      foreach ( var p in ReferenceData.Provinces.GetFiltered( excludeFilter ?? string.Empty ) )
       {
         sb.AppendFormat( "<province id=\"{0}\" name=\"{1}\" value=\"{2}\" />",
         p.ProvinceId,
