@@ -99,12 +99,10 @@ namespace SyriVex.Web
 
 		private bool PreProcess(IPromoEntry entryData)
 		{
-			CancelEventArgs e = new CancelEventArgs();
-
 			bool ok = true;
 			for (int i = 0; i < Plugins.Count; i++)
 			{
-				e = new CancelEventArgs();
+				CancelEventArgs e = new CancelEventArgs();
 				Plugins[i].PreProcess(Request, entryData, e);
 				if (e.Cancel)
 				{

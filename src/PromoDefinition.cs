@@ -78,7 +78,6 @@ namespace SyriVex.Web
 			{
 				reader.Close();
 			}
-			reader = null;
 			if (EndDate == default(DateTime))
 				this.EndDate = DateTime.MaxValue;
 		}
